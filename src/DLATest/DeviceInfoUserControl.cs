@@ -95,7 +95,7 @@ namespace DLATest
             // auto-size the columns in the list view
             foreach ( ColumnHeader header in this.protocolInfoListView.Columns )
             {
-                header.Width = -1 * (int)ColumnHeaderAutoResizeStyle.HeaderSize;
+                header.Width = -2; // sized to the header text, which the designer pads for the results
             }
         }
 
@@ -119,6 +119,7 @@ namespace DLATest
 
                 item.SubItems[subItem].Text = text;
                 item.SubItems[subItem].ForeColor = foreColor;
+                item.SubItems[subItem].Tag = tooltipText;
             }
         }
 
@@ -143,6 +144,13 @@ namespace DLATest
 
         private void protocolInfoListView_MouseMove(object sender, MouseEventArgs e)
         {
+            // The cell under the mouse shows the text UpdateListView kept on it, if any. Setting
+            // it only when it changes keeps the tooltip from restarting on every move.
+            string text = this.protocolInfoListView.HitTest(e.Location).SubItem?.Tag as string;
+            if (this.toolTip1.GetToolTip(this.protocolInfoListView) != (text ?? string.Empty))
+            {
+                this.toolTip1.SetToolTip(this.protocolInfoListView, text);
+            }
         }
     }
 }

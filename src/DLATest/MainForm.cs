@@ -549,6 +549,8 @@ namespace DLATest
                     // Hidden only after a successful start, so the window stays visible if the
                     // start throws.
                     this.Visible = false;
+                    // Lets the hide reach the screen before this thread blocks on the child.
+                    Application.DoEvents();
                 }
 
                 if (waitForExit)
