@@ -98,11 +98,11 @@ short RP1210_ReadMessage(short clientId, unsigned char *buffer, short bufferSize
                          short blockOnRead)
 {
     struct client *c = client(clientId);
-    unsigned long long t = now();
+    long long t = now();
     int i;
     if (!c)
         return -ERR_INVALID_CLIENT_ID;
-    if (!c->passing || !c->interval || (long long)t < c->next || bufferSize < 8)
+    if (!c->passing || !c->interval || t < c->next || bufferSize < 8)
         return 0;
     c->next += c->interval;
     c->count++;
