@@ -257,7 +257,7 @@ namespace DLATest
                             else
                             {
                                 var testIt = true;
-                                if (test.TestType == default(TestType) && lastSpeed != "0" && lastSpeed.ToLower() != "no" && !lastSpeed.ToLower().Contains("failed"))
+                                if (test.TestType == TestType.J1708 && lastSpeed != "0" && lastSpeed.ToLower() != "no" && !lastSpeed.ToLower().Contains("failed"))
                                 {
                                     testIt = false;
                                     diuc.UpdateListView(test, 2, "Skipped - CAN3 present", Color.Black, string.Empty);
@@ -327,6 +327,8 @@ namespace DLATest
                 gotMessage = rp1210.ReadMessage(ref buffer, (short)buffer.Length, 0) > 0;
                 receiveMessageTimeout.WaitOne(1, false);
             }
+
+            receiveMessageTimeout.Dispose();
 
             // Disable the "sniffing" so we don't get the messages later when we do background reads.
             rp1210.SetAllFilterStatesToDiscard();
@@ -432,8 +434,9 @@ namespace DLATest
                     diuc.UpdateListView(test, 4, "--", Color.Red, errorMessage);
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                diuc.UpdateListView(test, 2, ex.Message, Color.Red, ex.Message);
             }
             finally
             {

@@ -50,6 +50,8 @@ namespace DLATest.Tests
             Assert.Equal("JPRO Trailer Diagnostic Adapter", Field<Label>(panels[1], "deviceNameLabel").Text);
             Assert.Equal(new[] { "CAN / J1939 Auto Ch. 1 USB", "CAN / J1939 Auto Ch. 2 USB", "CAN / J1939 Auto Ch. 3 USB", "J1708 USB" }, Rows(panels[0]).Select(row => row[0] + " " + row[1]));
             Assert.Equal(new[] { "PLC USB" }, Rows(panels[1]).Select(row => row[0] + " " + row[1]));
+            var listView = Field<ListView>(panels[1], "protocolInfoListView");
+            Assert.All(listView.Columns.Cast<ColumnHeader>(), column => Assert.True(column.Width >= TextRenderer.MeasureText(column.Text, listView.Font).Width, column.Text));
         }
 
         [Fact]
