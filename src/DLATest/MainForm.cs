@@ -252,7 +252,7 @@ namespace DLATest
                             // test as Canceled.
                             if (this._stopEvent.WaitOne(0, false))
                             {
-                                diuc.UpdateListView(test, 4, "Canceled", Color.Black, string.Empty);
+                                diuc.UpdateListView(test, DeviceInfoUserControl.TrafficColumnIndex, "Canceled", Color.Black, string.Empty);
                             }
                             else
                             {
@@ -260,7 +260,7 @@ namespace DLATest
                                 if (test.TestType == TestType.J1708 && lastSpeed != "0" && lastSpeed.ToLower() != "no" && !lastSpeed.ToLower().Contains("failed"))
                                 {
                                     testIt = false;
-                                    diuc.UpdateListView(test, 2, "Skipped - CAN3 present", Color.Black, string.Empty);
+                                    diuc.UpdateListView(test, DeviceInfoUserControl.ConnectionColumnIndex, "Skipped - CAN3 present", Color.Black, string.Empty);
                                 }
 
                                 if (testIt)
@@ -350,7 +350,7 @@ namespace DLATest
                 }
                 catch
                 {
-                    diuc.UpdateListView(test, 2, "Not Installed", Color.Red, string.Empty);
+                    diuc.UpdateListView(test, DeviceInfoUserControl.ConnectionColumnIndex, "Not Installed", Color.Red, string.Empty);
                     return;
                 }
 
@@ -401,27 +401,25 @@ namespace DLATest
 
                     // Stored on the TestInfo so TestThread can read the channel 3 result.
                     test.ConnectionSpeed = speed;
-                    // Column 2 is the supported result, column 3 the speed and column 4 the
-                    // traffic result.
-                    diuc.UpdateListView(test, 2, supportedMessage, supportedForeColor, string.Empty);
+                    diuc.UpdateListView(test, DeviceInfoUserControl.ConnectionColumnIndex, supportedMessage, supportedForeColor, string.Empty);
 
                     // Update the connection speed
-                    diuc.UpdateListView(test, 3, speed, speedForeColor, string.Empty);
+                    diuc.UpdateListView(test, DeviceInfoUserControl.SpeedColumnIndex, speed, speedForeColor, string.Empty);
 
                     // Check traffic
                     if (this.CheckTraffic(rp1210, test.TrafficCheckDuration))
                     {
-                        diuc.UpdateListView(test, 4, "Yes", Color.Green, string.Empty);
+                        diuc.UpdateListView(test, DeviceInfoUserControl.TrafficColumnIndex, "Yes", Color.Green, string.Empty);
                     }
                     else
                     {
                         if (!this._stopEvent.WaitOne(0, false))
                         {
-                            diuc.UpdateListView(test, 4, "No", Color.Red, string.Empty);
+                            diuc.UpdateListView(test, DeviceInfoUserControl.TrafficColumnIndex, "No", Color.Red, string.Empty);
                         }
                         else
                         {
-                            diuc.UpdateListView(test, 4, "Canceled", Color.Black, string.Empty);
+                            diuc.UpdateListView(test, DeviceInfoUserControl.TrafficColumnIndex, "Canceled", Color.Black, string.Empty);
                         }
                     }
                 }
@@ -430,13 +428,13 @@ namespace DLATest
                     // Did not connect, let's tell the user why.
                     var errorMessage = rp1210.GetErrorMessage(result);
                     // The error text is also passed as the last argument on both columns.
-                    diuc.UpdateListView(test, 2, string.Format("No ({0}) {1}", result, errorMessage), Color.Red, errorMessage);
-                    diuc.UpdateListView(test, 4, "--", Color.Red, errorMessage);
+                    diuc.UpdateListView(test, DeviceInfoUserControl.ConnectionColumnIndex, string.Format("No ({0}) {1}", result, errorMessage), Color.Red, errorMessage);
+                    diuc.UpdateListView(test, DeviceInfoUserControl.TrafficColumnIndex, "--", Color.Red, errorMessage);
                 }
             }
             catch (Exception ex)
             {
-                diuc.UpdateListView(test, 2, ex.Message, Color.Red, ex.Message);
+                diuc.UpdateListView(test, DeviceInfoUserControl.ConnectionColumnIndex, ex.Message, Color.Red, ex.Message);
             }
             finally
             {
