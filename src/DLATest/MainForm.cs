@@ -305,7 +305,7 @@ namespace DLATest
         /// Returns true as soon as one message arrives after the drain. It returns false on timeout
         /// and also when canceled, so callers check the stop event to tell the two apart.
         /// </summary>
-        private bool CheckTraffic(RP1210 rp1210, TimeSpan secondsToWait)
+        private bool CheckTraffic(RP1210 rp1210, TimeSpan trafficCheckDuration)
         {
             // Put the adapter in "sniffing" mode so we can find out what protocols have traffic.
             rp1210.SetAllFilterStatesToPass();
@@ -321,7 +321,7 @@ namespace DLATest
             }
 
             // Sniff the wire
-            var timeToStop = DateTime.Now.AddSeconds(secondsToWait.TotalSeconds);
+            var timeToStop = DateTime.Now.AddSeconds(trafficCheckDuration.TotalSeconds);
             while (!this._stopEvent.WaitOne(0, false) && DateTime.Now < timeToStop && !gotMessage)
             {
                 gotMessage = rp1210.ReadMessage(ref buffer, (short)buffer.Length, 0) > 0;
